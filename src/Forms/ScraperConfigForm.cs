@@ -740,7 +740,6 @@ namespace AllegroScraperApp.Forms
             txtFtpHost.Enabled = false;
             txtFtpHost.Location = new Point(120, 50);
             txtFtpHost.Name = "txtFtpHost";
-            txtFtpHost.PlaceholderText = "host FTP";
             txtFtpHost.Size = new Size(200, 23);
             txtFtpHost.TabIndex = 1;
             // 
@@ -749,7 +748,6 @@ namespace AllegroScraperApp.Forms
             txtFtpPort.Enabled = false;
             txtFtpPort.Location = new Point(330, 50);
             txtFtpPort.Name = "txtFtpPort";
-            txtFtpPort.PlaceholderText = "port (domyślnie 21)";
             txtFtpPort.Size = new Size(100, 23);
             txtFtpPort.TabIndex = 2;
             txtFtpPort.Text = "21";
@@ -759,7 +757,6 @@ namespace AllegroScraperApp.Forms
             txtFtpUsername.Enabled = false;
             txtFtpUsername.Location = new Point(120, 80);
             txtFtpUsername.Name = "txtFtpUsername";
-            txtFtpUsername.PlaceholderText = "użytkownik FTP";
             txtFtpUsername.Size = new Size(200, 23);
             txtFtpUsername.TabIndex = 3;
             // 
@@ -769,7 +766,6 @@ namespace AllegroScraperApp.Forms
             txtFtpPassword.Location = new Point(330, 80);
             txtFtpPassword.Name = "txtFtpPassword";
             txtFtpPassword.PasswordChar = '*';
-            txtFtpPassword.PlaceholderText = "hasło FTP";
             txtFtpPassword.Size = new Size(200, 23);
             txtFtpPassword.TabIndex = 4;
             // 
@@ -778,7 +774,6 @@ namespace AllegroScraperApp.Forms
             txtFtpFolder.Enabled = false;
             txtFtpFolder.Location = new Point(120, 110);
             txtFtpFolder.Name = "txtFtpFolder";
-            txtFtpFolder.PlaceholderText = "/folder FTP";
             txtFtpFolder.Size = new Size(200, 23);
             txtFtpFolder.TabIndex = 5;
             // 
@@ -787,7 +782,6 @@ namespace AllegroScraperApp.Forms
             txtFtpDomain.Enabled = false;
             txtFtpDomain.Location = new Point(120, 140);
             txtFtpDomain.Name = "txtFtpDomain";
-            txtFtpDomain.PlaceholderText = "https://subdomena.domena.pl/folderftp";
             txtFtpDomain.Size = new Size(410, 23);
             txtFtpDomain.TabIndex = 6;
             // 

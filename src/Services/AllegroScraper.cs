@@ -1389,7 +1389,7 @@ namespace AllegroScraperApp.Services
                                     _webView.CoreWebView2.NavigationCompleted -= OnNavigationCompleted;
                                 }
                                 
-                                if (task.IsCompletedSuccessfully)
+                                if (task.Status == TaskStatus.RanToCompletion)
                                 {
                                     var html = task.Result;
                                     if (!string.IsNullOrEmpty(html))
