@@ -640,7 +640,7 @@ namespace AllegroScraperApp.Forms
             // chkUsePriceWithDelivery
             // 
             chkUsePriceWithDelivery.AutoSize = true;
-            chkUsePriceWithDelivery.Location = new Point(200, 75);
+            chkUsePriceWithDelivery.Location = new Point(200, 125);
             chkUsePriceWithDelivery.Name = "chkUsePriceWithDelivery";
             chkUsePriceWithDelivery.Size = new Size(250, 19);
             chkUsePriceWithDelivery.TabIndex = 6;
