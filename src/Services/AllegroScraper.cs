@@ -620,6 +620,7 @@ namespace AllegroScraperApp.Services
         {
             var parameters = new Dictionary<string, string>();
             index = string.Empty;
+            var producerCode = string.Empty;
 
             // Parametry są w div[@data-box-name='Parameters']
             // Pobieramy wszystkie parametry bez ograniczeń
@@ -667,7 +668,7 @@ namespace AllegroScraperApp.Services
                                 }
 
                                 // Usuwamy tekst "Nowy oznacza Towar całkowicie nowy nierozpakowany, nieużywany w oryginalnych..." z wartości "Nowy"
-                                if (key.Equals("Nowy", StringComparison.OrdinalIgnoreCase))
+                                if (value.StartsWith("Nowy", StringComparison.OrdinalIgnoreCase))
                                 {
                                     // Usuwamy tekst "Nowy oznacza Towar całkowicie nowy nierozpakowany, nieużywany w oryginalnych" z początku wartości
                                     // Wzorzec: "Nowy oznacza Towar całkowicie nowy [tekst] nierozpakowany, nieużywany w oryginalnych [tekst]"
@@ -691,14 +692,14 @@ namespace AllegroScraperApp.Services
                                         index = CleanIndexValue(value);
                                         Logger.LogInfo($"ExtractParameters: Znaleziono Index (EAN/GTIN): {index}");
                                     }
-                                    else if (string.IsNullOrEmpty(index))
+                                    else if (string.IsNullOrEmpty(producerCode))
                                     {
                                         // Używamy EAN lub GTIN, jeśli nie znaleziono - Kod producenta
                                         if (key.Contains("Kod producenta", StringComparison.OrdinalIgnoreCase) ||
                                             key.Contains("Kod", StringComparison.OrdinalIgnoreCase) && key.Contains("producenta", StringComparison.OrdinalIgnoreCase))
                                         {
-                                            index = CleanIndexValue(value);
-                                            Logger.LogInfo($"ExtractParameters: Znaleziono Index (Kod producenta): {index}");
+                                            producerCode = CleanIndexValue(value);
+                                            Logger.LogInfo($"ExtractParameters: Znaleziono Kod producenta: {producerCode}");
                                         }
                                     }
                                 }
@@ -711,6 +712,8 @@ namespace AllegroScraperApp.Services
                 }
             }
 
+            if (string.IsNullOrEmpty(index))
+                index = producerCode;
             Logger.LogInfo($"ExtractParameters: Znaleziono {parameters.Count} parametrów, Index: {index}");
             return parameters;
         }

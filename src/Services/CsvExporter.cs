@@ -20,7 +20,7 @@ namespace AllegroScraperApp.Services
             if (options.IncludeProducer)
                 columns.Add(("Producent", p => p.Producer));
             if (options.IncludePriceBrutto)
-                columns.Add(("Cena brutto", p => FormatPrice(options.UsePriceWithDelivery ? p.PriceBruttoWithDelivery : p.PriceBrutto)));
+                columns.Add(("Cena brutto", p => FormatPrice(options.UsePriceWithDelivery && p.PriceBruttoWithDelivery > 0 ? p.PriceBruttoWithDelivery : p.PriceBrutto)));
             if (options.IncludePriceBruttoWithDelivery)
                 columns.Add(("Cena brutto z dostawą", p => FormatPrice(p.PriceBruttoWithDelivery)));
             if (options.IncludeMainImage)

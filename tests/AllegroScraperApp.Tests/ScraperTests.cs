@@ -105,14 +105,23 @@ namespace AllegroScraperApp.Tests
         }
 
         [Fact]
-        public void IndexFallsBackToCleanedProducerCode()
+        public void IndexPrefersEanOverProducerCodeAndStanDropsNewNote()
         {
+            var options = new ScraperOptions { IncludeParameters = true };
             var product = Scrape(@"<div data-box-name=""Parameters""><table>
 <tr><td>Marka</td><td>Papiernia</td></tr>
 <tr><td>Kod producenta</td><td>[Indeks: PAP-A4-80]</td></tr>
-</table></div>", new ScraperOptions { IncludeParameters = true });
+</table></div>", options);
 
             Assert.Equal("PAP-A4-80", product.Index);
+
+            var withEan = Scrape(@"<div data-box-name=""Parameters""><table>
+<tr><td>Stan</td><td>Nowy oznacza Towar całkowicie nowy, nierozpakowany, nieużywany w oryginalnych opakowaniach z nienaruszonymi zabezpieczeniami.</td></tr>
+<tr><td>Kod producenta</td><td>[Indeks: WK-PH2]</td></tr>
+<tr><td>EAN (GTIN)</td><td>5900000000024</td></tr>
+</table></div>", options);
+
+            Assert.Equal(("5900000000024", "Nowy"), (withEan.Index, withEan.Parameters["Stan"]));
         }
 
         [Fact]

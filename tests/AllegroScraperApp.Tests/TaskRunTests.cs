@@ -74,7 +74,7 @@ namespace AllegroScraperApp.Tests
         }
 
         [Fact]
-        public void CsvSwapsInPriceWithDeliveryAndQuotesFields()
+        public void CsvSwapsInPriceWithDeliveryWhereFoundAndQuotesFields()
         {
             Directory.CreateDirectory(_folder);
             var path = Path.Combine(_folder, "zasady.csv");
@@ -86,13 +86,16 @@ namespace AllegroScraperApp.Tests
                 Parameters = new Dictionary<string, string> { ["Marka"] = "Papiernia", ["Gramatura"] = "80 g" }
             };
 
-            CsvExporter.Write(path, new[] { product },
+            var withoutDelivery = new ProductData { Title = "Długopis", PriceBrutto = 19.99m };
+
+            CsvExporter.Write(path, new[] { product, withoutDelivery },
                 new ScraperOptions { IncludeTitle = true, IncludePriceBrutto = true, IncludeParameters = true, UsePriceWithDelivery = true });
 
             Assert.Equal(new[]
             {
                 "Nazwa produktu;Cena brutto;Indeks;Parametry",
-                "\"Papier \"\"Biuro\"\"; A4\";59.9;;\"Marka: Papiernia; Gramatura: 80 g\""
+                "\"Papier \"\"Biuro\"\"; A4\";59.9;;\"Marka: Papiernia; Gramatura: 80 g\"",
+                "Długopis;19.99;;"
             }, File.ReadAllLines(path));
         }
     }
