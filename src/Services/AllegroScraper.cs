@@ -395,16 +395,15 @@ namespace AllegroScraperApp.Services
                 priceText = Regex.Replace(priceText, @"^cena\s*", "", RegexOptions.IgnoreCase);
                 
                 // Szukamy wzorca: liczby z przecinkiem lub kropką + "zł"
-                // Wzorzec: (\d+)[,.](\d+)\s*zł lub (\d+[.,]\d+)\s*zł
-                var priceMatch = Regex.Match(priceText, @"(\d+)[,.](\d+)\s*zł", RegexOptions.IgnoreCase);
+                // Wzorzec: (\d+(?: \d{3})*)[,.](\d+)\s*zł lub (\d+(?: \d{3})*[.,]\d+)\s*zł
+                var priceMatch = Regex.Match(priceText, @"(\d+(?: \d{3})*)[,.](\d+)\s*zł", RegexOptions.IgnoreCase);
                 // The integer and fraction groups are joined with '.' and parsed with the
-                // invariant culture. "44,95 zł" gives 44.95 whatever the machine locale. Prices
-                // written with a thousands separator match only from the digits next to the
-                // decimal mark.
+                // invariant culture. "44,95 zł" gives 44.95 whatever the machine locale. Spaces
+                // between thousands groups are dropped, so "1 299,00 zł" gives 1299.00.
                 if (priceMatch.Success)
                 {
                     // Łączymy część całkowitą i dziesiętną (np. "44" + "95" = "44.95")
-                    if (decimal.TryParse($"{priceMatch.Groups[1].Value}.{priceMatch.Groups[2].Value}", 
+                    if (decimal.TryParse($"{priceMatch.Groups[1].Value.Replace(" ", "")}.{priceMatch.Groups[2].Value}", 
                         System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var price))
                     {
                         priceBrutto = price;
@@ -414,10 +413,10 @@ namespace AllegroScraperApp.Services
                 else
                 {
                     // Alternatywny wzorzec - może być "44.95zł" bez spacji
-                    var priceMatch2 = Regex.Match(priceText, @"(\d+[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
+                    var priceMatch2 = Regex.Match(priceText, @"(\d+(?: \d{3})*[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
                     if (priceMatch2.Success)
                     {
-                        var priceValue = priceMatch2.Groups[1].Value.Replace(",", ".");
+                        var priceValue = priceMatch2.Groups[1].Value.Replace(",", ".").Replace(" ", "");
                         if (decimal.TryParse(priceValue, 
                             System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var price))
                         {
@@ -444,10 +443,10 @@ namespace AllegroScraperApp.Services
                     
                     // This pattern requires a decimal part, so "45 zł" gives no match and the
                     // price stays 0.
-                    var priceMatch = Regex.Match(priceText, @"(\d+[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
+                    var priceMatch = Regex.Match(priceText, @"(\d+(?: \d{3})*[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
                     if (priceMatch.Success)
                     {
-                        var priceValue = priceMatch.Groups[1].Value.Replace(",", ".");
+                        var priceValue = priceMatch.Groups[1].Value.Replace(",", ".").Replace(" ", "");
                         if (decimal.TryParse(priceValue, 
                             System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var price))
                         {
@@ -467,10 +466,10 @@ namespace AllegroScraperApp.Services
                     .Replace("\u00A0", " ")
                     .Trim();
                 
-                var priceMatch = Regex.Match(priceText, @"(\d+[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
+                var priceMatch = Regex.Match(priceText, @"(\d+(?: \d{3})*[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
                 if (priceMatch.Success)
                 {
-                    var priceValue = priceMatch.Groups[1].Value.Replace(",", ".");
+                    var priceValue = priceMatch.Groups[1].Value.Replace(",", ".").Replace(" ", "");
                     if (decimal.TryParse(priceValue, 
                         System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var price))
                     {
@@ -531,7 +530,7 @@ namespace AllegroScraperApp.Services
             // Szukamy drugiego zdjęcia w galerii (przycisk numer 2 w galerii)
             // Galeria: button z klasą _07951_qjrT2 jest drugim przyciskiem w aria-label="Galeria zdjęć produktu"
             // HTML struktura: <div class="..."><button class="_07951_qjrT2 _1f116_gAu_x mqu1_1 msa3_z4" type="button"><img class="_07951_IOf8s mqu1_1 msa3_z4" src="https://a.allegroimg.com/original/..." alt="photo 2 produktu"></button></div>
-            var galleryImages = doc.DocumentNode.SelectNodes("//div[contains(@class, '_07951_qjrT2')]//img[contains(@class, '_07951_IOf8s')]")
+            var galleryImages = doc.DocumentNode.SelectNodes("//button[contains(@class, '_07951_qjrT2')]//img[contains(@class, '_07951_IOf8s')]")
                               ?? doc.DocumentNode.SelectNodes("//img[contains(@src, 'allegroimg.com')]");
 
             if (galleryImages != null)
@@ -1033,6 +1032,7 @@ namespace AllegroScraperApp.Services
                 // The numeric arguments are passed to ImageConverter as they stand. Their meaning
                 // is defined by ConvertToWebPAsync.
                 await _imageConverter.ConvertToWebPAsync(tempPath, webpPath, 1000, 1000, 30, 95);
+                File.Delete(tempPath);
                 
                 Logger.LogInfo($"Obraz zapisany: {webpPath}");
                 return webpPath;
@@ -1230,9 +1230,10 @@ namespace AllegroScraperApp.Services
 
             _updateStatus("Pobieranie strony: " + url);
 
-            // The result is completed from event callbacks, so every exit path must call SetResult
-            // or SetException exactly once. Otherwise the caller only returns after the 30 s
-            // timeout.
+            // The result is completed from event callbacks, so every exit path must call
+            // TrySetResult or TrySetException. Otherwise the caller only returns after the 30 s
+            // timeout. A second navigation completed before the handler is detached finds the
+            // task already completed and is ignored.
             var tcs = new TaskCompletionSource<string>();
             var timeout = Task.Delay(30000); // 30 sekund timeout
 
@@ -1265,7 +1266,7 @@ namespace AllegroScraperApp.Services
                     {
                         _webView.CoreWebView2!.NavigationCompleted -= OnNavigationCompleted;
                     }
-                    tcs.SetException(new Exception($"Błąd nawigacji: {e.WebErrorStatus}"));
+                    tcs.TrySetException(new Exception($"Błąd nawigacji: {e.WebErrorStatus}"));
                     return;
                 }
 
@@ -1284,7 +1285,7 @@ namespace AllegroScraperApp.Services
                             {
                                         if (_webView.CoreWebView2 == null)
                                         {
-                                            tcs.SetException(new InvalidOperationException("WebView2 nie jest zainicjalizowany"));
+                                            tcs.TrySetException(new InvalidOperationException("WebView2 nie jest zainicjalizowany"));
                                             return;
                                         }
 
@@ -1332,24 +1333,24 @@ namespace AllegroScraperApp.Services
                                                     
                                                     // Wczytujemy HTML z pliku (używamy pliku zamiast in-memory)
                                                     var htmlFromFile = System.IO.File.ReadAllText(filePath, System.Text.Encoding.UTF8);
-                                                    tcs.SetResult(htmlFromFile);
+                                                    tcs.TrySetResult(htmlFromFile);
                                                 }
                                                 catch (Exception ex)
                                                 {
                                                     Logger.LogWarning($"Nie udało się zapisać HTML do pliku: {ex.Message}. Używam HTML z pamięci.");
                                                     _updateStatus($"Ostrzeżenie: Nie udało się zapisać HTML do pliku: {ex.Message}. Używam HTML z pamięci.");
                                                     // Jeśli nie można zapisać do pliku, używamy HTML z pamięci
-                                                    tcs.SetResult(html);
+                                                    tcs.TrySetResult(html);
                                                 }
                                             }
                                             else
                                             {
-                                                tcs.SetException(new Exception("Pobrany HTML jest zbyt krótki lub pusty"));
+                                                tcs.TrySetException(new Exception("Pobrany HTML jest zbyt krótki lub pusty"));
                                             }
                                         }
                                         else
                                         {
-                                            tcs.SetException(new Exception("Brak danych HTML"));
+                                            tcs.TrySetException(new Exception("Brak danych HTML"));
                                         }
                             }
                             catch (Exception ex)
@@ -1359,7 +1360,7 @@ namespace AllegroScraperApp.Services
                                 {
                                     _webView.CoreWebView2.NavigationCompleted -= OnNavigationCompleted;
                                 }
-                                tcs.SetException(ex);
+                                tcs.TrySetException(ex);
                             }
                         }, null);
                     }
@@ -1370,7 +1371,7 @@ namespace AllegroScraperApp.Services
                         {
                             if (_webView.CoreWebView2 == null)
                             {
-                                tcs.SetException(new InvalidOperationException("WebView2 nie jest zainicjalizowany"));
+                                tcs.TrySetException(new InvalidOperationException("WebView2 nie jest zainicjalizowany"));
                                 return;
                             }
 
@@ -1418,23 +1419,23 @@ namespace AllegroScraperApp.Services
                                                 
                                                 // Wczytujemy HTML z pliku (używamy pliku zamiast in-memory)
                                                 var htmlFromFile = System.IO.File.ReadAllText(filePath, System.Text.Encoding.UTF8);
-                                                tcs.SetResult(htmlFromFile);
+                                                tcs.TrySetResult(htmlFromFile);
                                             }
                                             catch (Exception ex)
                                             {
                                                 _updateStatus($"Ostrzeżenie: Nie udało się zapisać HTML do pliku: {ex.Message}. Używam HTML z pamięci.");
                                                 // Jeśli nie można zapisać do pliku, używamy HTML z pamięci
-                                                tcs.SetResult(html);
+                                                tcs.TrySetResult(html);
                                             }
                                         }
                                         else
                                         {
-                                            tcs.SetException(new Exception("Pobrany HTML jest zbyt krótki lub pusty"));
+                                            tcs.TrySetException(new Exception("Pobrany HTML jest zbyt krótki lub pusty"));
                                         }
                                     }
                                     else
                                     {
-                                        tcs.SetException(new Exception("Brak danych HTML"));
+                                        tcs.TrySetException(new Exception("Brak danych HTML"));
                                     }
                                 }
                                 else
@@ -1442,7 +1443,7 @@ namespace AllegroScraperApp.Services
                                     // task.Exception is an AggregateException wrapping the script
                                     // failure, so callers see the wrapper rather than the inner
                                     // exception.
-                                    tcs.SetException(task.Exception ?? new Exception("Błąd podczas wykonywania skryptu JavaScript"));
+                                    tcs.TrySetException(task.Exception ?? new Exception("Błąd podczas wykonywania skryptu JavaScript"));
                                 }
                             });
                         }
@@ -1453,7 +1454,7 @@ namespace AllegroScraperApp.Services
                             {
                                 _webView.CoreWebView2.NavigationCompleted -= OnNavigationCompleted;
                             }
-                            tcs.SetException(ex);
+                            tcs.TrySetException(ex);
                         }
                     }
                 });

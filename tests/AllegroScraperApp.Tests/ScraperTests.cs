@@ -1,4 +1,6 @@
 using AllegroScraperApp.Models;
+using AllegroScraperApp.Services;
+using Microsoft.Web.WebView2.WinForms;
 using Xunit;
 
 namespace AllegroScraperApp.Tests
@@ -102,6 +104,9 @@ namespace AllegroScraperApp.Tests
 
             var deliveryOnly = Scrape(@"<p>49,99 zł z dostawą</p>", options);
             Assert.Equal((49.99m, 49.99m), (deliveryOnly.PriceBrutto, deliveryOnly.PriceBruttoWithDelivery));
+
+            var thousands = Scrape(@"<div class=""mli8_k4 msa3_z4 mqu1_1 mp0t_ji m9qz_yo"">Cena&nbsp;1&nbsp;299,00&nbsp;zł</div><p>1&nbsp;314,99&nbsp;zł z dostawą</p>", options);
+            Assert.Equal((1299.00m, 1314.99m), (thousands.PriceBrutto, thousands.PriceBruttoWithDelivery));
         }
 
         [Fact]
@@ -124,12 +129,56 @@ namespace AllegroScraperApp.Tests
             Assert.Equal(("5900000000024", "Nowy"), (withEan.Index, withEan.Parameters["Stan"]));
         }
 
+        /// <summary>
+        /// Kontekst UI, który zapisuje wyjątki rzucone na wątek UI (BeginInvoke pod Mono je połyka,
+        /// na Windows kończą program).
+        /// </summary>
+        private sealed class RecordingUiContext : SynchronizationContext
+        {
+            private readonly SynchronizationContext _ui = Current;
+            public readonly List<Exception> Errors = new List<Exception>();
+
+            public override void Post(SendOrPostCallback d, object? state) => _ui.Post(_ =>
+            {
+                SetSynchronizationContext(this);
+                try { d(state); }
+                catch (Exception ex) { Errors.Add(ex); }
+                finally { SetSynchronizationContext(_ui); }
+            }, null);
+        }
+
+        [Fact]
+        public void SecondNavigationBeforeHtmlIsReadDoesNotFaultUiThread()
+        {
+            _server.AddPage("/oferta/produkt-1", Pages.Offer("<h1>Papier</h1>"));
+            RecordingUiContext? context = null;
+
+            var title = WinForms.Run(async () =>
+            {
+                var webView = new WebView2();
+                await webView.EnsureCoreWebView2Async();
+                var ui = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(context = new RecordingUiContext());
+                var scraper = new AllegroScraper(webView, new Services.ImageConverter());
+                SynchronizationContext.SetSynchronizationContext(ui);
+                var scraping = scraper.ScrapeProductAsync(_server.OfferUrl(1), _imagesFolder, new ScraperOptions { IncludeTitle = true }, false);
+                // Strona przechodzi drugi raz, zanim miną 2 s czekania na skrypty
+                await Task.Delay(500);
+                webView.CoreWebView2.Navigate(_server.OfferUrl(1));
+                return (await scraping).Title;
+            });
+
+            Assert.Equal("Papier", title);
+            Assert.Empty(context!.Errors);
+        }
+
         [Fact]
         public void GalleryTakesAtMostNineImages()
         {
             var images = Enumerable.Range(1, 12).Select(i => $"{_server.BaseUrl}/allegroimg.com/s128/g{i}.jpg").ToList();
 
-            var product = Scrape(string.Concat(images.Select(src => $@"<div class=""_07951_qjrT2""><img class=""_07951_IOf8s"" src=""{src}""></div>")),
+            var recommended = $@"<div data-box-name=""Recommendations""><img src=""{_server.BaseUrl}/allegroimg.com/s128/polecane.jpg""></div>";
+            var product = Scrape(recommended + string.Concat(images.Select(src => $@"<button class=""_07951_qjrT2""><img class=""_07951_IOf8s"" src=""{src}""></button>")),
                 new ScraperOptions { IncludeGalleryImages = true });
 
             Assert.Equal(images.Take(9).Select(src => src.Replace("/s128/", "/original/")), product.GalleryImages);
