@@ -342,15 +342,15 @@ namespace AllegroScraperApp.Services
         {
             // Producent jest w p z klasą _1e32a_TWC2U zawierającym "Firma" i span z nazwą producenta
             // HTML: <p class="_1e32a_TWC2U _1e32a_DuQ-Q">Firma<span class="_1e32a_cwPPZ _07951_Mdc1k">...</span></p>
-            var producerParagraph = doc.DocumentNode.SelectSingleNode("//p[contains(@class, '_1e32a_TWC2U')]//span[contains(@class, '_1e32a_cwPPZ')]")
-                                  ?? doc.DocumentNode.SelectSingleNode("//p[contains(text(), 'Firma')]//span")
-                                  ?? doc.DocumentNode.SelectSingleNode("//p[contains(text(), 'Firma')]");
+            var producerNode = doc.DocumentNode.SelectSingleNode("//p[contains(@class, '_1e32a_TWC2U')]//span[contains(@class, '_1e32a_cwPPZ')]")
+                             ?? doc.DocumentNode.SelectSingleNode("//p[contains(text(), 'Firma')]//span")
+                             ?? doc.DocumentNode.SelectSingleNode("//p[contains(text(), 'Firma')]");
 
-            if (producerParagraph != null)
+            if (producerNode != null)
             {
                 // The label word is removed wherever it occurs in the text, not just at the start,
                 // so a producer name containing it loses that part too.
-                var producerText = producerParagraph.InnerText.Replace("Firma", "").Trim();
+                var producerText = producerNode.InnerText.Replace("Firma", "").Trim();
                 Logger.LogInfo($"ExtractProducer: Znaleziono producenta: '{producerText}'");
                 return producerText;
             }
@@ -413,10 +413,10 @@ namespace AllegroScraperApp.Services
                 else
                 {
                     // Alternatywny wzorzec - może być "44.95zł" bez spacji
-                    var priceMatch2 = Regex.Match(priceText, @"(\d+(?: \d{3})*[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
-                    if (priceMatch2.Success)
+                    var alternativePriceMatch = Regex.Match(priceText, @"(\d+(?: \d{3})*[.,]\d+)\s*zł", RegexOptions.IgnoreCase);
+                    if (alternativePriceMatch.Success)
                     {
-                        var priceValue = priceMatch2.Groups[1].Value.Replace(",", ".").Replace(" ", "");
+                        var priceValue = alternativePriceMatch.Groups[1].Value.Replace(",", ".").Replace(" ", "");
                         if (decimal.TryParse(priceValue, 
                             System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out var price))
                         {
@@ -458,10 +458,10 @@ namespace AllegroScraperApp.Services
             }
 
             // Cena z dostawą - w p z tekstem "z dostawą"
-            var priceWithDelivery = doc.DocumentNode.SelectSingleNode("//p[contains(text(), 'z dostawą')]");
-            if (priceWithDelivery != null)
+            var priceWithDeliveryNode = doc.DocumentNode.SelectSingleNode("//p[contains(text(), 'z dostawą')]");
+            if (priceWithDeliveryNode != null)
             {
-                var priceText = priceWithDelivery.InnerText
+                var priceText = priceWithDeliveryNode.InnerText
                     .Replace("&nbsp;", " ")
                     .Replace("\u00A0", " ")
                     .Trim();
