@@ -63,10 +63,8 @@ namespace AllegroScraperApp.Forms
         private GroupBox grpSchedule;
         private Panel panelButtons;
 
-        // Property
         public ScraperTask ResultTask { get; private set; }
 
-        // Constructor
         public ScraperConfigForm(ScraperTask existingTask = null)
         {
             _task = existingTask;
@@ -174,7 +172,6 @@ namespace AllegroScraperApp.Forms
             grpSchedule.Height = 80;
         }
 
-        // Metoda LoadTaskData
         private void LoadTaskData()
         {
             // With no task, the designer defaults stay: most data boxes checked, interval 60 and
@@ -216,11 +213,10 @@ namespace AllegroScraperApp.Forms
 
                 // Harmonogram
                 chkEnableSchedule.Checked = _task.IsScheduled;
-                decimal interval = _task.ScheduleIntervalMinutes;
                 // NumericUpDown.Value throws ArgumentOutOfRangeException outside Minimum..Maximum
                 // (15..10080), so the stored value is clamped first. For example, 0 becomes 15 and
                 // 20000 becomes 10080.
-                numScheduleInterval.Value = Math.Max(numScheduleInterval.Minimum, Math.Min(numScheduleInterval.Maximum, interval));
+                numScheduleInterval.Value = Math.Max(numScheduleInterval.Minimum, Math.Min(numScheduleInterval.Maximum, _task.ScheduleIntervalMinutes));
             }
 
             // Modyfikacja tytułu i przycisku dla DEMO
